@@ -110,8 +110,8 @@ namespace KBiLischServer
 
         public void ActualizarSalidas(string pStCodProg)
         {
+            Call("ActualizarSalidas", pStCodProg, exits.Concat(new[] { pStCodProg }).ToArray<object>());
             exits.Add(pStCodProg);
-            Call("ActualizarSalidas", pStCodProg, "{" + string.Join(",", exits) + "}");
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
