@@ -13,7 +13,7 @@ namespace KBiLischServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KBiLischService : IKBiLischWCF
     {
-        /// <summary>Provider name to its last data packet and command, for the whole server.</summary>
+        /// <summary>Provider name to its last data packet, and to its last command, for the whole server.</summary>
         static readonly Dictionary<string, byte[]> packets = new Dictionary<string, byte[]>();
         static readonly Dictionary<string, string> commands = new Dictionary<string, string>();
         static int sessions;
@@ -50,6 +50,11 @@ namespace KBiLischServer
             return items == null ? "" : string.Join(",", items.Select(item => item ?? "null"));
         }
 
+        static string Text(object[] items, int index)
+        {
+            return items != null && items.Length > index ? items[index] as string : null;
+        }
+
         /// <summary>Writes the call's line and faults when there is no session yet.</summary>
         void Call(string operation, params object[] args)
         {
@@ -75,8 +80,8 @@ namespace KBiLischServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            string name = pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] as string : null;
-            string password = pDataIN != null && pDataIN.Length > 1 ? pDataIN[1] as string : null;
+            string name = Text(pDataIN, 0);
+            string password = Text(pDataIN, 1);
             Console.WriteLine("ProgramLogin [" + user + "] " + name);
             pDataOUT = null;
             pStError = string.IsNullOrEmpty(name) ? "Falta el usuario" : string.IsNullOrEmpty(password) ? "Falta la clave" : "";
@@ -137,7 +142,7 @@ namespace KBiLischServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Call("EjecutarSQL", (object)pDataIN);
-            string sql = pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] as string : null;
+            string sql = Text(pDataIN, 0);
             pDataOUT = null;
             pStError = "";
             if (string.IsNullOrEmpty(sql))
