@@ -79,7 +79,11 @@ namespace KBiLischBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // The previous channel, often broken already, is aborted before it is replaced.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKBiLischWCF>(valueA, valueB).Channel;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KBiLischServer;
@@ -167,9 +168,11 @@ namespace KBiLischBD.Tests
         {
             Connect();
             kbilisch.AsignaEmpresa(new object[] { "ACME" });
+            var broken = (IClientChannel)typeof(KBiLisch).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kbilisch);
             Break();
             Assert.Equal(0, kbilisch.EjecutarSQL(new object[] { "select 1" }, out data, out error));
             Assert.Equal(new object[] { "select 1", "ana", null }, data);
+            Assert.Equal(CommunicationState.Closed, broken.State);
             int count;
             object owner = null, parameters = DBNull.Value;
             Break();
