@@ -538,9 +538,7 @@ namespace KBiLischBD
             try
             {
                 object[] pC = (object[])pDataIN;
-                int result= com.GenerarRMT(pC);
-                               
-                return result;
+                return com.GenerarRMT(pC);
             }
             catch (FaultException FEx)
             {
